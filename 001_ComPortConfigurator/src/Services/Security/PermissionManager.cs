@@ -9,6 +9,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Windows;
 using ComPortConfigurator.Models;
+using ComPortConfigurator.Views.Dialogs;
 
 namespace ComPortConfigurator.Services.Security
 {
@@ -107,6 +108,16 @@ namespace ComPortConfigurator.Services.Security
                         Unlock(identity?.Name);
                     return true;
             }
+        }
+
+        /// <summary>
+        /// True when unlocked or when Mode is Off; otherwise asks for the login, in a prompt owned
+        /// by the main window, and returns its result.
+        /// </summary>
+        public bool Demand(PermissionAction action)
+        {
+            if (_unlocked || Mode == PermissionMode.Off) return true;
+            return new PermissionPromptDialog(action) { Owner = Application.Current.MainWindow }.ShowDialog() == true;
         }
 
         private void Unlock(string? userName)
