@@ -18,7 +18,7 @@ else
     return 2;
 }
 
-// The console logger writes in the background; disposing the factory flushes it first.
+// Der Console-Logger schreibt im Hintergrund; Dispose gibt seine Zeilen vor dem Ergebnis aus.
 loggerFactory.Dispose();
 Console.WriteLine(result);
 return result.success ? 0 : 1;
