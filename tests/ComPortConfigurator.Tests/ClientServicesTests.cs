@@ -142,8 +142,8 @@ public class ClientServicesTests
     public void EveryStringKeyTheClientUsesIsInBothLanguages()
     {
         var folder = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(folder, "001_ComPortConfigurator"))) folder = Path.GetDirectoryName(folder)!;
-        var source = Path.Combine(folder, "001_ComPortConfigurator", "src");
+        while (!Directory.Exists(Path.Combine(folder, "ComPortConfigurator"))) folder = Path.GetDirectoryName(folder)!;
+        var source = Path.Combine(folder, "ComPortConfigurator", "src");
 
         var used = Directory.EnumerateFiles(source, "*.*", SearchOption.AllDirectories)
             .Where(f => (f.EndsWith(".cs") || f.EndsWith(".xaml")) && !f.Contains("Resources"))
