@@ -49,12 +49,12 @@ namespace ComPortConfiguratorService.Services
                     _logger.LogInformation("Registry-Änderungen erfolgreich");
                     
                     // Versuche Device-Restart, um Änderungen sofort zu aktivieren
-                    var restartSuccess = await RestartDeviceAsync(deviceId);
+                    var restartResult = await RestartDeviceAsync(deviceId);
                     
-                    if (restartSuccess.success)
+                    if (restartResult.success)
                     {
                         _logger.LogInformation("Device erfolgreich konfiguriert: " + deviceId);
-                        return (true, restartSuccess.restartRequired);
+                        return (true, restartResult.restartRequired);
                     }
                     else
                     {
